@@ -13,7 +13,7 @@ namespace FixDupeId
         {
             int dupeid = 0;
             Random rnd = new Random();
-            string accountsf = AppDomain.CurrentDomain.BaseDirectory + "data\\profiles";
+            string accountsf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "profiles");
             if (!Directory.Exists(accountsf))
             {
                 Console.WriteLine("\nPut this file where you have server executable then run it again\nPress to finish application...");
@@ -25,11 +25,11 @@ namespace FixDupeId
             for (var c = 0; c < accs.Length; c++)
             {
                 // The default profile folder is left untouched.
-                if (accs[c] == accountsf + "\\default")
+                if (accs[c] == Path.Combine(accountsf, "default"))
                 {
                     continue;
                 }
-                string ChrLoc = accs[c] + "\\character.json";
+                string ChrLoc = Path.Combine(accs[c], "character.json");
                 StreamReader infile = File.OpenText(ChrLoc);
                 JObject chr = (JObject)JToken.ReadFrom(new JsonTextReader(infile));
                 infile.Close();
