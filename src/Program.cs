@@ -30,6 +30,11 @@ namespace FixDupeId
                     continue;
                 }
                 string ChrLoc = Path.Combine(accs[c], "character.json");
+                // A profile folder without a character file has nothing to fix.
+                if (!File.Exists(ChrLoc))
+                {
+                    continue;
+                }
                 StreamReader infile = File.OpenText(ChrLoc);
                 JObject chr = (JObject)JToken.ReadFrom(new JsonTextReader(infile));
                 infile.Close();

@@ -40,6 +40,7 @@ public class ProgramTests : IDisposable
         var two = Profile("two", """{"_id":"y"},{"_id":"y"},{"_id":"y"}""");
         var defaults = Profile("default", """{"_id":"d"},{"_id":"d"}""");
         var before = File.ReadAllBytes(defaults);
+        Directory.CreateDirectory(Path.Combine(dir, "data", "profiles", "fresh"));
 
         var (output, code) = Run();
 
